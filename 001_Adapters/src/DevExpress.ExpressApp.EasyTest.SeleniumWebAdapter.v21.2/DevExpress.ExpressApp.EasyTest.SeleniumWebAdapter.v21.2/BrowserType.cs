@@ -1,0 +1,8 @@
+namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
+    public enum BrowserType {
+        IE,
+        Chrome,
+        Firefox,
+        Edge
+    }
+}

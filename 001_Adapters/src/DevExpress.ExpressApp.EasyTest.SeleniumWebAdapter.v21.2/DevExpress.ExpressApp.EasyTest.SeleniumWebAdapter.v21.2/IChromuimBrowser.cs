@@ -1,0 +1,10 @@
+using OpenQA.Selenium;
+
+namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
+	internal interface IChromuimBrowser {
+		bool UseUserProfile { get; set; }
+	}
+	internal interface IWebDriverProvider {
+		IWebDriver WebDriver { get; }
+	}
+}
