@@ -15,10 +15,11 @@ using System.Linq;
 
 namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
 	public abstract class WebBrowserBase : IEasyTestWebBrowser, IHtmlProvider, IMultipleTabsSupport, IBrowserScreenshot, IWebDriverProvider {
-		private RemoteWebDriver webDriver;
+		private WebDriver webDriver;
 		private Size windowIndentSize;
-		protected abstract RemoteWebDriver CreateWebDriverCore(string webDriverPath, string browserBinaryPath);
-		protected abstract void DisposeWebDriver(RemoteWebDriver webDriver);
+		protected static readonly TimeSpan DefaultCommandTimeout = TimeSpan.FromSeconds(60);
+		protected abstract WebDriver CreateWebDriverCore(string webDriverPath, string browserBinaryPath);
+		protected abstract void DisposeWebDriver(WebDriver webDriver);
 		protected abstract IntPtr BrowserWindowHandle { get; }
 		public IWebDriver WebDriver { get { return webDriver; } }
 

@@ -7,7 +7,7 @@ using System;
 
 namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter
 {
-    public class SeleniumWebAdapter : WebAdapter
+    public class SeleniumWebAdapter : WebAdapter.WebAdapter
     {
 
         public static BrowserType DefaultBrowserType = BrowserType.Edge;
