@@ -32,7 +32,7 @@ namespace DevExpress.EasyTest.Framework {
             return new ExpressApp.EasyTest.SeleniumWebAdapter.SeleniumWebAdapter();
         }
         protected override TestApplication CreateTestApplication(WebApplicationOptions options) {
-            var application = new TestApplication() { Name = options.Name, IgnoreCase = options.IgnoreCase, Browser = options.Browser, WebDriverPath = options.WebDriverPath };
+            var application = new TestApplication() { Name = options.Name, IgnoreCase = options.IgnoreCase, Browser = options.Browser, WebDriverPath = options.WebDriverPath, BrowserBinaryPath = options.BrowserBinaryPath };
             application.SetAttributes(new Dictionary<string, string>() { { "PhysicalPath", options.PhysicalPath}, { "UseIISExpress", options.UseIISExpress.ToString() },
                 { "Url", options.Url}, { "Configuration", options.Configuration } });
             return application;
@@ -62,6 +62,7 @@ namespace DevExpress.EasyTest.Framework {
         public string Configuration { get; }
         public bool IgnoreCase { get; }
         public string Browser { get; set; }
+        public string BrowserBinaryPath { get; set; }
         public IApplicationContext CreateApplicationContext() {
             return new WebApplicationContext(this);
         }
