@@ -27,7 +27,14 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
             return new FirefoxDriver(service, options, DefaultCommandTimeout);
 		}
 		protected override void DisposeWebDriver(WebDriver webDriver) {
-			Process firefox = Process.GetProcessById(BrowserWindowProcessId); 
+			Process firefox = null;
+			try {
+				firefox = Process.GetProcessById(BrowserWindowProcessId);
+			}
+			catch(ArgumentException) {
+			}
+			catch(ElementNotAvailableException) {
+			}
             if(firefox == null || !firefox.CloseMainWindow() || !firefox.WaitForExit(5000) && !firefox.HasExited) {
                 WebServerHelper.KillProcess("firefox");
 				WebServerHelper.KillProcess("plugin-container");

@@ -30,7 +30,14 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
             return new FirefoxDriver(service, options);
         }
         protected override void DisposeWebDriver(OpenQA.Selenium.Remote.RemoteWebDriver webDriver) {
-            var browserProcess = Process.GetProcessById(BrowserWindowProcessId);
+            Process browserProcess = null;
+            try {
+                browserProcess = Process.GetProcessById(BrowserWindowProcessId);
+            }
+            catch(ArgumentException) {
+            }
+            catch(ElementNotAvailableException) {
+            }
             if(browserProcess == null || !browserProcess.CloseMainWindow() || 
                 !browserProcess.WaitForExit(5000) && !browserProcess.HasExited) {
                 WebServerHelper.KillProcess("firefox");
