@@ -187,8 +187,7 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
 			string tabName = paramName;
 			if (tabName.StartsWith("#")) {
 				int tabIndex = Convert.ToInt32(tabName.Substring(1));
-				CreateTabInfo(tabIndex);
-				tabName = "T" + tabIndex;
+				tabName = CreateTabInfo(tabIndex);
 			}
 			ChechTabsCache();
 			TabInfo tabInfo = null;
@@ -351,9 +350,13 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
 				tabsInfo.Add(tabInfo);
 			}
 		}
-		void CreateTabInfo(int tabIndex) {
+		string CreateTabInfo(int tabIndex) {
 			if (webDriver.WindowHandles.Count < tabIndex) {
 				throw new AdapterOperationException("There are multiple windows already opened");
+			}
+			TabInfo recordedTabInfo = tabsInfo.Find(iterTabInfo => iterTabInfo.WebDriverWindowHandle == webDriver.WindowHandles[tabIndex]);
+			if (recordedTabInfo != null) {
+				return recordedTabInfo.Name;
 			}
 			TabInfo tabInfo = new TabInfo();
 			tabInfo.Name = "T" + tabIndex;
@@ -361,6 +364,7 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
 			AutomationElementCollection elements = GetTabsAutomationElements();
 			tabInfo.TabAutomationElement = elements[tabIndex];
 			tabsInfo.Add(tabInfo);
+			return tabInfo.Name;
 		}
 		#endregion
 
