@@ -354,13 +354,14 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
 			if (webDriver.WindowHandles.Count < tabIndex) {
 				throw new AdapterOperationException("There are multiple windows already opened");
 			}
-			TabInfo recordedTabInfo = tabsInfo.Find(iterTabInfo => iterTabInfo.WebDriverWindowHandle == webDriver.WindowHandles[tabIndex]);
+			string windowHandle = webDriver.WindowHandles[tabIndex];
+			TabInfo recordedTabInfo = tabsInfo.Find(iterTabInfo => iterTabInfo.WebDriverWindowHandle == windowHandle);
 			if (recordedTabInfo != null) {
 				return recordedTabInfo.Name;
 			}
 			TabInfo tabInfo = new TabInfo();
 			tabInfo.Name = "T" + tabIndex;
-			tabInfo.WebDriverWindowHandle = webDriver.WindowHandles[tabIndex];
+			tabInfo.WebDriverWindowHandle = windowHandle;
 			AutomationElementCollection elements = GetTabsAutomationElements();
 			tabInfo.TabAutomationElement = elements[tabIndex];
 			tabsInfo.Add(tabInfo);
