@@ -14,14 +14,14 @@ using Point = System.Windows.Point;
 
 namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter
 {
-    public class ChromeBrowser : WebBrowserBase, IPagePaneHolder, IChromuimBrowser {
+    public class ChromeBrowser : WebBrowserBase, IPagePaneHolder, IChromiumBrowser {
         IntPtr browserWindowHandle;
 
         ChromeOptions GetChromeOptions(string browserBinaryPath) {
             ChromeOptions option = new ChromeOptions();
             option.UnhandledPromptBehavior = UnhandledPromptBehavior.Ignore;
             option.AddArguments("chrome.switches","--disable-extensions");
-            if(((IChromuimBrowser)this).UseUserProfile) {
+            if(((IChromiumBrowser)this).UseUserProfile) {
                 option.AddArguments(@"--user-data-dir=c:\chrome-dev-profile");
             }
             option.AddUserProfilePreference("safebrowsing.enabled", "true");
@@ -81,6 +81,6 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter
 
         #endregion
 
-        bool IChromuimBrowser.UseUserProfile { get; set; }
+        bool IChromiumBrowser.UseUserProfile { get; set; }
     }
 }

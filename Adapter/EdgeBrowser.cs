@@ -15,7 +15,7 @@ using Point = System.Drawing.Point;
 
 namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter
 {
-    public class EdgeBrowser : WebBrowserBase, IBrowserAction, IChromuimBrowser
+    public class EdgeBrowser : WebBrowserBase, IBrowserAction, IChromiumBrowser
     {
         IntPtr browserWindowHandle;
         bool dialogShown;
@@ -52,7 +52,7 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter
             EdgeOptions option = new EdgeOptions();
             option.UnhandledPromptBehavior = UnhandledPromptBehavior.Ignore;
 
-            if (((IChromuimBrowser)this).UseUserProfile)
+            if (((IChromiumBrowser)this).UseUserProfile)
             {
                 option.AddArguments(@"--user-data-dir=c:\edge-dev-profile");
             }
@@ -142,6 +142,6 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter
                 new PropertyCondition(AutomationElement.NameProperty, name, PropertyConditionFlags.IgnoreCase));
         }
 
-        bool IChromuimBrowser.UseUserProfile { get; set; }
+        bool IChromiumBrowser.UseUserProfile { get; set; }
     }
 }

@@ -55,9 +55,9 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter
                 default:
                 return null;
                 }
-                if (testApplication.FindParamValue("UseUserProfile") != null && result is IChromuimBrowser)
+                if (testApplication.FindParamValue("UseUserProfile") != null && result is IChromiumBrowser)
                 {
-                    ((IChromuimBrowser)result).UseUserProfile = bool.Parse(testApplication.GetParamValue("UseUserProfile"));
+                    ((IChromiumBrowser)result).UseUserProfile = bool.Parse(testApplication.GetParamValue("UseUserProfile"));
                 }
                 result.CreateWebDriver(testApplication.WebDriverPath, testApplication.BrowserBinaryPath);
                 return result;

@@ -7,12 +7,12 @@ using DevExpress.ExpressApp.EasyTest.WebAdapter;
 using System.Windows.Automation;
 using System;
 namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
-    public class ChromeBrowser : WebBrowserBase, IPagePaneHolder, IChromuimBrowser {
+    public class ChromeBrowser : WebBrowserBase, IPagePaneHolder, IChromiumBrowser {
         private ChromeOptions GetChromeOptions(String browserBinaryPath) {
             ChromeOptions chrome = new ChromeOptions();
             chrome.UnhandledPromptBehavior = UnhandledPromptBehavior.Ignore;
             chrome.AddArguments("chrome.switches", "--disable-extensions");
-            if(((IChromuimBrowser)this).UseUserProfile) {
+            if(((IChromiumBrowser)this).UseUserProfile) {
                 chrome.AddArguments(@"--user-data-dir=c:\chrome-dev-profile");
             }
             chrome.AddUserProfilePreference("download.prompt_for_download", true);
@@ -60,6 +60,6 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
                 return new IntPtr(PagePane.Current.NativeWindowHandle);
             }
         }
-        bool IChromuimBrowser.UseUserProfile { get; set; }
+        bool IChromiumBrowser.UseUserProfile { get; set; }
     }
 }

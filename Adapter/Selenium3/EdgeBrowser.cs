@@ -10,7 +10,7 @@ using System.Windows.Forms;
 using System.Threading;
 
 namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
-    public class EdgeBrowser : WebBrowserBase, IBrowserAction, IChromuimBrowser {
+    public class EdgeBrowser : WebBrowserBase, IBrowserAction, IChromiumBrowser {
         private IntPtr browserWindowHandle;
         private bool dialogShown;
         protected override IntPtr BrowserWindowHandle {
@@ -39,7 +39,7 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
             EdgeOptions edge = new EdgeOptions();
             edge.UnhandledPromptBehavior = UnhandledPromptBehavior.Ignore;
             edge.UseChromium = true;
-            if(((IChromuimBrowser)this).UseUserProfile) {
+            if(((IChromiumBrowser)this).UseUserProfile) {
                 edge.AddArguments(@"--user-data-dir=c:\edge-dev-profile");
             }
             edge.AddArgument("--no-sandbox");
@@ -99,6 +99,6 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
                     PropertyConditionFlags.IgnoreCase)
             );
         }
-        bool IChromuimBrowser.UseUserProfile { get; set; }
+        bool IChromiumBrowser.UseUserProfile { get; set; }
     }
 }

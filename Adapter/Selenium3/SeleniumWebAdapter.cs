@@ -35,8 +35,8 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
                         return base.CreateWebBrowser(testApplication);
                     case BrowserType.Chrome:
                         var chromeBrowser = new ChromeBrowser();
-                        if(testApplication.FindParamValue("UseUserProfile") != null && chromeBrowser is IChromuimBrowser) {
-                            ((IChromuimBrowser)chromeBrowser).UseUserProfile = bool.Parse(testApplication.GetParamValue("UseUserProfile"));
+                        if(testApplication.FindParamValue("UseUserProfile") != null && chromeBrowser is IChromiumBrowser) {
+                            ((IChromiumBrowser)chromeBrowser).UseUserProfile = bool.Parse(testApplication.GetParamValue("UseUserProfile"));
                         }
                         chromeBrowser.CreateWebDriver(testApplication.WebDriverPath, testApplication.BrowserBinaryPath);
                         return chromeBrowser;
@@ -46,8 +46,8 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
                         return firefoxBrowser;
                     case BrowserType.Edge:
                         var edgeBrowser = new EdgeBrowser();
-                        if(testApplication.FindParamValue("UseUserProfile") != null && edgeBrowser is IChromuimBrowser) {
-                            ((IChromuimBrowser)edgeBrowser).UseUserProfile = bool.Parse(testApplication.GetParamValue("UseUserProfile"));
+                        if(testApplication.FindParamValue("UseUserProfile") != null && edgeBrowser is IChromiumBrowser) {
+                            ((IChromiumBrowser)edgeBrowser).UseUserProfile = bool.Parse(testApplication.GetParamValue("UseUserProfile"));
                         }
                         edgeBrowser.CreateWebDriver(testApplication.WebDriverPath, testApplication.BrowserBinaryPath);
                         return edgeBrowser;

@@ -1,7 +1,7 @@
 using OpenQA.Selenium;
 
 namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
-	internal interface IChromuimBrowser {
+	internal interface IChromiumBrowser {
 		bool UseUserProfile { get; set; }
 	}
 	internal interface IWebDriverProvider {
