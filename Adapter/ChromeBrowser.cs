@@ -73,7 +73,7 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter
             }
         }
 
-        #region IBrowserPane Members
+        #region IPagePaneHolder Members
 
         IntPtr IPagePaneHolder.PagePaneHandle {
             get { return new IntPtr(PagePane.Current.NativeWindowHandle); } 

@@ -23,10 +23,10 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
 
             foreach (ProcessInfo info in childrenProcessInfo)
             {
-                Process futureResult = FindProcessInDescendantsCore(info.Id, processNameToSearch, processInfo);
-                if (futureResult != null)
+                Process foundProcess = FindProcessInDescendantsCore(info.Id, processNameToSearch, processInfo);
+                if (foundProcess != null)
                 {
-                    return futureResult;
+                    return foundProcess;
                 }
             }
             return null;
@@ -34,8 +34,8 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
 
         private static IEnumerable<ProcessInfo> GetProcessInfoCollection() {
             List<ProcessInfo> processInfo = new List<ProcessInfo>();
-            PerformanceCounterCategory processPerfomanceCounterCategory = new PerformanceCounterCategory("Process");
-            foreach (string instanceName in processPerfomanceCounterCategory.GetInstanceNames()) {
+            PerformanceCounterCategory processPerformanceCounterCategory = new PerformanceCounterCategory("Process");
+            foreach (string instanceName in processPerformanceCounterCategory.GetInstanceNames()) {
                 try {
                     int id = GetProcessAttribute(instanceName, "ID Process");
                     int parentId = GetProcessAttribute(instanceName, "Creating Process ID");

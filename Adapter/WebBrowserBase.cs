@@ -134,10 +134,10 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
 		string IHtmlProvider.GetHtml() {
 			return webDriver.PageSource;
 		}
-		#region IMultipleTabSupport
+		#region IMultipleTabsSupport
 		public void CheckTabsCount(string tabsCount) {
 			CreateMainTabInfoIfNeed();
-			ChechTabsCache();
+			CheckTabsCache();
 			int expectedTabsCount = Int32.Parse(tabsCount);
 			if (expectedTabsCount != webDriver.WindowHandles.Count) {
 				throw new AdapterOperationException(string.Format("The driver.WindowHandles.Count = '{0}' does not equal to the tabsCount = '{1}'", webDriver.WindowHandles.Count, expectedTabsCount));
@@ -189,7 +189,7 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
 				int tabIndex = Convert.ToInt32(tabName.Substring(1));
 				tabName = CreateTabInfo(tabIndex);
 			}
-			ChechTabsCache();
+			CheckTabsCache();
 			TabInfo tabInfo = null;
 			foreach (TabInfo iterTabInfo in tabsInfo) {
 				if (iterTabInfo.Name == tabName) {
@@ -216,7 +216,7 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
 			}
 		}
 		public void CloseTab(string tabName) {
-			ChechTabsCache();
+			CheckTabsCache();
 			TabInfo tabInfo = null;
 			if (!string.IsNullOrEmpty(tabName)) {
 				foreach (TabInfo iterTabInfo in tabsInfo) {
@@ -258,7 +258,7 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
 			}
 			webDriver.SwitchTo().Window(infoToActivate.WebDriverWindowHandle);
 		}
-		void ChechTabsCache() {
+		void CheckTabsCache() {
 			if (tabsInfo.Count != webDriver.WindowHandles.Count) {
 				throw new AdapterOperationException(string.Format("The driver.WindowHandles.Count = '{0}' does not equal to the tabsInfo.Count = '{1}'", webDriver.WindowHandles.Count, tabsInfo.Count));
 			}
