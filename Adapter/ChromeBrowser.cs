@@ -68,8 +68,7 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter
             get {
                 AutomationElement parent = AutomationElement.FromHandle(BrowserWindowHandle);
                 Condition condition = new PropertyCondition(AutomationElement.ClassNameProperty, "Chrome_RenderWidgetHostHWND");
-                AutomationElement result = parent.FindFirst(TreeScope.Descendants, condition);
-                return result;
+                return parent.FindFirst(TreeScope.Descendants, condition);
             }
         }
 

@@ -5,9 +5,7 @@ using System.Linq;
 namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
     internal class ProcessInfo {
         public static Process FindProcessInDescendants(int processId, string processNameToSearch) {
-            
-            IEnumerable<ProcessInfo> processInfo = GetProcessInfoCollection();
-            return FindProcessInDescendantsCore(processId, processNameToSearch, processInfo);
+            return FindProcessInDescendantsCore(processId, processNameToSearch, GetProcessInfoCollection());
         }
 
         static Process FindProcessInDescendantsCore(int processId, string processNameToSearch, IEnumerable<ProcessInfo> processInfo)

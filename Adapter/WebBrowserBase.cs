@@ -56,8 +56,7 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
 				if (lastWindowHandle != mainWindowHandle) {
 					return lastWindowHandle;
 				}
-				IntPtr dialogWindow = Win32Helper.FindDialogBoxHandle(BrowserWindowProcessId, TreeScope.Element); ;
-				return dialogWindow;
+				return Win32Helper.FindDialogBoxHandle(BrowserWindowProcessId, TreeScope.Element);
 			}
 		}
 		void IEasyTestWebBrowser.Navigate(string url) {
@@ -183,8 +182,7 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
 			tabInfo.TabAutomationElement = GetAutomationElementForNewTab();
 			tabsInfo.Add(tabInfo);
 		}
-		public void ActivateTab(string paramName) {
-			string tabName = paramName;
+		public void ActivateTab(string tabName) {
 			if (tabName.StartsWith("#")) {
 				int tabIndex = Convert.ToInt32(tabName.Substring(1));
 				tabName = CreateTabInfo(tabIndex);
@@ -279,8 +277,7 @@ namespace DevExpress.ExpressApp.EasyTest.SeleniumWebAdapter {
 		AutomationElementCollection GetTabsAutomationElements() {
 			AutomationElement mainWindow = AutomationElement.FromHandle(BrowserWindowHandle);
 			Condition conditionFindTabs = new PropertyCondition(AutomationElement.LocalizedControlTypeProperty, "tab item", PropertyConditionFlags.IgnoreCase);
-			AutomationElementCollection tabsAutomationElements = mainWindow.FindAll(TreeScope.Descendants, conditionFindTabs);
-			return tabsAutomationElements;
+			return mainWindow.FindAll(TreeScope.Descendants, conditionFindTabs);
 		}
 		AutomationElement GetAutomationElementForNewTab() {
 			AutomationElementCollection tabsAutomationElements = GetTabsAutomationElements();

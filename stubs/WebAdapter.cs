@@ -42,7 +42,7 @@ namespace DevExpress.ExpressApp.EasyTest.WebAdapter {
 		void OpenNewEmptyTab(string newTabName);
 		void ProcessUrlAsynchronously(string url);
 		void OpenNewTab(string newTabName);
-		void ActivateTab(string paramName);
+		void ActivateTab(string tabName);
 		void CloseTab(string tabName);
 	}
 	public interface IWebCommandAdapter {
